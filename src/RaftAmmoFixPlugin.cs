@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace RaftAmmoFix
 {
-    [BepInPlugin("com.obdenia.raftammofix", "Raft Ammo Fix", "1.1.0")]
+    [BepInPlugin(GUID, NAME, VERSION)]
     [BepInDependency("vehiclemodder.ValheimRAFT", BepInDependency.DependencyFlags.SoftDependency)]
     public class RaftAmmoFixPlugin : BaseUnityPlugin
     {
@@ -39,7 +39,7 @@ namespace RaftAmmoFix
             {
                 harmony.Patch(method,
                     prefix: new HarmonyMethod(typeof(RaftAmmoFixPlugin), nameof(OnContainerChanged_Prefix)));
-                Logger.LogInfo("Raft Ammo Fix 1.1.0 loaded; ValheimRAFT cannon listener guarded.");
+                Logger.LogInfo(NAME + " " + VERSION + " loaded; ValheimRAFT cannon listener guarded.");
             }
             else
             {
