@@ -32,8 +32,7 @@ namespace RaftAmmoFix
 
             // The error came from ValheimRAFT's cannon listener when it was handed a leftover
             // reference. Skipping the call when the reference is no longer usable removes it.
-            const string type = "ValheimVehicles.SharedScripts.AmmoController";
-            var target = AccessTools.TypeByName(type);
+            var target = AccessTools.TypeByName("ValheimVehicles.SharedScripts.AmmoController");
             var method = target != null ? AccessTools.Method(target, "OnContainerChanged") : null;
             if (method != null)
             {
