@@ -121,7 +121,7 @@ namespace RaftAmmoFix
                 if (InventoryGui.instance != null && InventoryGui.IsVisible())
                 {
                     // m_currentContainer is read by reflection; if the field is renamed, the
-                    // exception falls into the catch above.
+                    // exception falls into the catch below.
                     var c = (Container)AccessTools.Field(typeof(InventoryGui), "m_currentContainer").GetValue(InventoryGui.instance);
                     if (c != null) Clean(c.GetInventory());
                 }
